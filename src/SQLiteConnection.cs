@@ -30,9 +30,6 @@ namespace SQLiteCSLib
         /// <remarks> 実態となるsqlite3とは close()を投げるまで切断しません</remarks>
         public SQLiteConnection()
         {
-            // A wrapper is created even before Open, so State reports Open until Close or a failed
-            // Open sets m_db to null.
-            m_db=new OSQLiteDBWrap();
         }
 
         /// <summary>
@@ -44,7 +41,6 @@ namespace SQLiteCSLib
         {
             // The string is only stored here; nothing connects until Open is called.
             ConnectionString=connectstring;
-            m_db=new OSQLiteDBWrap();
         } 
 
 

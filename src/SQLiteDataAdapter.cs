@@ -153,9 +153,9 @@ namespace SQLiteCSLib
         }
 
         /// <summary>
-        /// Returns after executing the first row that is not Unchanged, so at most one row is
-        /// written per call. The result is that command's affected-row count, or 0 when nothing
-        /// changed.
+        /// Writes every row that is not Unchanged, each through its command with only its own
+        /// column values as parameters, and accepts it once written. The result is the total of
+        /// the commands' affected-row counts, or 0 when nothing changed.
         /// </summary>
         public int Update(System.Data.DataSet dataSet)
         {
@@ -163,41 +163,46 @@ namespace SQLiteCSLib
 
             foreach(DataTable tbl in dataSet.Tables)
             {
-                foreach(DataRow row in tbl.Rows)
+                // A copy, because accepting a deleted row removes it from tbl.Rows.
+                DataRow[] rows=new DataRow[tbl.Rows.Count];
+                tbl.Rows.CopyTo(rows,0);
+                foreach(DataRow row in rows)
                 {
                     switch(row.RowState)
                     {
                         case DataRowState.Added:
+                            InsertCommand.Parameters.Clear();
                             foreach(DataColumn col in tbl.Columns)
                             {
-
-                                // Raw column values are appended to the existing Parameters, so
-                                // values from earlier calls stay in front of them.
                                 InsertCommand.Parameters.Add(row.ItemArray[col.Ordinal]);
                             }
-                            num=InsertCommand.ExecuteNonQuery();
-                            return num;
+                            num+=InsertCommand.ExecuteNonQuery();
+                            break;
                         case DataRowState.Deleted:
+                            DeleteCommand.Parameters.Clear();
                             foreach(DataColumn col in tbl.Columns)
                             {
                                 // Deleted rows only allow reads of the Original version, which is
                                 // why this case reads Original instead of ItemArray.
                                 DeleteCommand.Parameters.Add(row[col,DataRowVersion.Original]);
                             }
-                            num=DeleteCommand.ExecuteNonQuery();
-                            return num;
+                            num+=DeleteCommand.ExecuteNonQuery();
+                            break;
                         case DataRowState.Modified:
+                            UpdateCommand.Parameters.Clear();
                             foreach(DataColumn col in tbl.Columns)
                             {
                                 UpdateCommand.Parameters.Add( row.ItemArray[col.Ordinal]);
                             }
-                            num=UpdateCommand.ExecuteNonQuery();
-                            return num;
+                            num+=UpdateCommand.ExecuteNonQuery();
+                            break;
+                        default:
+                            continue;
                     }
-
+                    row.AcceptChanges();
                 }
             }
-            return 0;
+            return num;
         }
     }
 }

@@ -175,6 +175,8 @@ namespace SQLiteCSLib
                 } 
                 data.Rows.Add(row);
             }
+            // The rows were read from the database, so they count as unchanged, not Added.
+            data.AcceptChanges();
             return data;
 
         }
@@ -246,9 +248,7 @@ namespace SQLiteCSLib
         }
         public bool GetBoolean(int i)
         {
-            // The value is narrowed to Int16 before testing. For example, 65536 becomes 0 and
-            // reads as false.
-            Int16 value=(Int16)m_stmt.getInt(i);
+            Int64 value=m_stmt.getInt64(i);
             if(value!=0)
             {
                 return true;
