@@ -19,6 +19,7 @@ namespace SQLiteCSLib
         protected IDbCommand m_insertcmd=null;
         protected MissingSchemaAction m_msa=MissingSchemaAction.Add;
         protected MissingMappingAction m_mma=MissingMappingAction.Passthrough;
+        protected System.Data.Common.DataTableMappingCollection m_tablemappings=new System.Data.Common.DataTableMappingCollection();
 
         public IDbCommand UpdateCommand
         {
@@ -100,9 +101,7 @@ namespace SQLiteCSLib
         {
             get
             {
-                // A new empty collection is returned on every get, so mappings added to it are
-                // lost.
-                return new System.Data.Common.DataTableMappingCollection() as ITableMappingCollection;
+                return m_tablemappings;
             }   
         }
 
@@ -142,8 +141,9 @@ namespace SQLiteCSLib
         {
             using(SQLiteDataReader d=SelectCommand.ExecuteReader() as SQLiteDataReader)
             {
-                // These are the filled data rows, as in Fill; schemaType is not used.
-                DataTable tbl=d.GetSchemaTable();
+                // Only the columns of the filled table are kept, without its rows; schemaType is
+                // not used.
+                DataTable tbl=d.GetSchemaTable().Clone();
                 dataSet.Tables.Add(tbl);
                 DataTable[] ws=new DataTable[1];
                 ws[0]=tbl;

@@ -62,21 +62,14 @@ namespace SQLiteCSLib
         }
 
         /// <summary>
-        /// 次の格納行を示す(override)
+        /// 次の結果セットを示す(override)
         /// </summary>
-        /// <returns> 次の行が有った場合true</returns>
+        /// <returns> 次の結果セットが有った場合true</returns>
         /// <remarks>
-        /// Readと似ていますが、完全に等しくはありません。<br/>
-        /// Read()さえまだ実行していない場合、最初のRead()を兼ねることになります。
+        /// ステートメントの結果セットは一つだけなので、常にfalseを返します。
         /// </remarks>
         public bool NextResult()
         {
-            // Advances one row in the same statement, the same as Read. Unlike Read, an error
-            // result just returns false and does not throw.
-            if(m_stmt.Step()==ResultEnum.ROW)
-            {
-                return true;
-            }
             return false;
 
         }
@@ -102,7 +95,6 @@ namespace SQLiteCSLib
         /// </summary>
         /// <returns> 次の行が有った場合true</returns>
         /// <remarks>
-        /// NextResultメソッドと似ていますが、完全に等しくはありません。<br/>
         /// 最初の時点でこれを使用した場合、0行目を示したところからスタートすることが出来ます。
         /// </remarks>
         /// <exception cref="SQLiteException">SQLite例外</exception>
@@ -146,21 +138,17 @@ namespace SQLiteCSLib
             // 参照先にアクセスしてみる=＞駄目なら例外を発生させる。	
             while( Read())
             {
-                // Columns are built from the first row, because their types come from that row's
-                // values. A result with no rows gives a table with no columns.
+                // Columns are built with the first row. A result with no rows gives a table with
+                // no columns.
                 if (effectednum==-1)
                 {
                     effectednum=m_stmt.column_count();
                     for(int i=0;i<effectednum;++i)
                     {
                         DataColumn column=new DataColumn();
-                        Type t=GetFieldType(i);
-                        // A NULL in the first row leaves the column at the DataColumn default
-                        // type, string. Later rows with other types must then convert to it.
-                        if(t!=null)
-                        {
-                            column.DataType=t;
-                        }
+                        // SQLite types each value, not the column, so one column can hold an
+                        // integer in one row and text in the next; object keeps every value as read.
+                        column.DataType=typeof(object);
                         column.Caption=m_stmt.getColumnName(i);
                         column.ColumnName=column.Caption;
                         data.Columns.Add( column );
@@ -330,9 +318,8 @@ namespace SQLiteCSLib
                     byte[] b=new byte[len];
                     GetBytes(i,0,b,0,(int)len);
                     return b;
-                // SQL NULL comes back as null, not DBNull.Value.
                 case DATATYPE.DBNULL:
-                    return null;
+                    return DBNull.Value;
                 default:
                     return null;
             }
@@ -361,7 +348,7 @@ namespace SQLiteCSLib
         }
         public string GetDataTypeName(int i)
         {
-            // Throws NullReferenceException for a NULL value, because GetValue returns null.
+            // A NULL value gives "DBNull".
             return GetValue(i).GetType().Name;
         }
 
@@ -370,7 +357,7 @@ namespace SQLiteCSLib
             // The type is that of the current row's value, so it can change from row to row and is
             // null for NULL.
             object o=GetValue(i);
-            if(o==null)
+            if(o==null||o==DBNull.Value)
             {
                 return null;
             }

@@ -50,9 +50,11 @@ namespace SQLiteCSLib
         {
             using(OSQLiteStmtWrap stmt = m_connect.OSQLiteDB.CreateStmt())
             {
-                // A failed COMMIT is not checked here, so the caller gets no exception from this
-                // method.
-                stmt.Execute("COMMIT");
+                // A failed COMMIT, e.g. on a locked database, leaves the transaction open.
+                if(!stmt.Execute("COMMIT"))
+                {
+                    throw new SQLiteException(stmt);
+                }
             }
         }
 

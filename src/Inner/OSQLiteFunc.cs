@@ -111,6 +111,10 @@ namespace SQLiteCSLib.Inner
 				{
 					SetErrorResult(context,ex);
 				}
+				catch(Exception ex)
+				{
+					SetErrorResult(context,new CallUserException(ex.Message));
+				}
 			}
 		}
 
@@ -130,6 +134,10 @@ namespace SQLiteCSLib.Inner
 				catch(CallUserException ex)
 				{
 					SetErrorResult(context,ex);
+				}
+				catch(Exception ex)
+				{
+					SetErrorResult(context,new CallUserException(ex.Message));
 				}
 			}
 		}
@@ -151,6 +159,10 @@ namespace SQLiteCSLib.Inner
 				catch(CallUserException ex)
 				{
 					SetErrorResult(context,ex);
+				}
+				catch(Exception ex)
+				{
+					SetErrorResult(context,new CallUserException(ex.Message));
 				}
 			}
 		}

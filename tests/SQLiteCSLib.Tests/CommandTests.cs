@@ -85,8 +85,10 @@ namespace SQLiteCSLib.Tests
                     Assert.True(dr.Read());
                     Assert.Equal(2,dr.GetInt32(0));
                     Assert.True(dr.IsDBNull(2));
-                    Assert.Null(dr.GetValue(2));
+                    Assert.Equal(DBNull.Value,dr.GetValue(2));
+                    Assert.Equal("DBNull",dr.GetDataTypeName(2));
                     Assert.False(dr.Read());
+                    Assert.False(dr.NextResult());
                 }
                 Assert.Equal(2L,db.Command("SELECT COUNT(*) FROM t").ExecuteScalar());
                 Assert.Null(db.Command("SELECT id FROM t WHERE id>2").ExecuteScalar());

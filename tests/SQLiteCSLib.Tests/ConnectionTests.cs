@@ -52,7 +52,22 @@ namespace SQLiteCSLib.Tests
                 tr=db.Connection.BeginTransaction();
                 db.Command("INSERT INTO t VALUES(2)").ExecuteNonQuery();
                 tr.Rollback();
-                Assert.Equal(1L,db.Command("SELECT SUM(x) FROM t").ExecuteScalar());
+                tr=db.Connection.BeginTransaction();
+                db.Command("INSERT INTO t VALUES(3)").ExecuteNonQuery();
+                using(SQLiteConnection other=new SQLiteConnection("Data Source="+db.File))
+                {
+                    other.Open();
+                    IDbCommand read=other.CreateCommand();
+                    read.CommandText="SELECT x FROM t";
+                    using(IDataReader dr=read.ExecuteReader())
+                    {
+                        // The open reader holds a lock, so COMMIT cannot write.
+                        Assert.True(dr.Read());
+                        Assert.Equal("database is locked",Assert.Throws<SQLiteException>(() => tr.Commit()).Message);
+                    }
+                }
+                tr.Commit();
+                Assert.Equal(4L,db.Command("SELECT SUM(x) FROM t").ExecuteScalar());
             }
         }
     }

@@ -22,7 +22,7 @@ namespace SQLiteCSLib.Tests
         {
             using(TempDatabase db=new TempDatabase())
             {
-                db.Command("CREATE TABLE t(id INTEGER PRIMARY KEY, name TEXT); INSERT INTO t VALUES(1,'a'),(2,'b')").ExecuteNonQuery();
+                db.Command("CREATE TABLE t(id INTEGER PRIMARY KEY, name); INSERT INTO t VALUES(1,7),(2,'b')").ExecuteNonQuery();
                 SQLiteDataAdapter adapter=Adapter(db);
                 adapter.SelectCommand.CommandText="SELECT id, name FROM t WHERE id>=? ORDER BY id";
                 SQLiteParameter from=new SQLiteParameter();
@@ -33,10 +33,13 @@ namespace SQLiteCSLib.Tests
                 DataTable tbl=ds.Tables["Table"];
                 Assert.Equal(2,tbl.Rows.Count);
                 Assert.Equal(2L,tbl.Rows[1]["id"]);
+                Assert.Equal(7L,tbl.Rows[0]["name"]);
                 Assert.Equal("b",tbl.Rows[1]["name"]);
                 Assert.Equal(DataRowState.Unchanged,tbl.Rows[0].RowState);
                 Assert.Same(from,adapter.GetFillParameters()[0]);
-                Assert.Equal(2,adapter.FillSchema(ds,SchemaType.Source)[0].Rows.Count);
+                DataTable schema=adapter.FillSchema(ds,SchemaType.Source)[0];
+                Assert.Equal(0,schema.Rows.Count);
+                Assert.Equal("name",schema.Columns[1].ColumnName);
                 Assert.Equal(2,ds.Tables.Count);
             }
         }

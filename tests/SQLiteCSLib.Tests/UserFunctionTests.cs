@@ -8,7 +8,7 @@ namespace SQLiteCSLib.Tests
 {
     public class UserFunctionTests
     {
-        /// <summary>Describes its arguments' types and values; throws on "fail".</summary>
+        /// <summary>Describes its arguments' types and values; throws on "fail", and on "cast" when the second is not an int.</summary>
         class DescribeFunction : IScalarCallUserFunction
         {
             public object CallFunc(object[] args)
@@ -16,6 +16,10 @@ namespace SQLiteCSLib.Tests
                 if("fail".Equals(args[0]))
                 {
                     throw new CallUserException("failed on purpose");
+                }
+                if("cast".Equals(args[0]))
+                {
+                    return (int)args[1];
                 }
                 string s="";
                 foreach(object o in args)
@@ -59,6 +63,8 @@ namespace SQLiteCSLib.Tests
                     db.Command("SELECT describe(3, 1.5, 'é', x'01ff', NULL)").ExecuteScalar());
                 SQLiteException ex=Assert.Throws<SQLiteException>(() => db.Command("SELECT describe('fail')").ExecuteScalar());
                 Assert.Equal("failed on purpose",ex.Message);
+                ex=Assert.Throws<SQLiteException>(() => db.Command("SELECT describe('cast', 1)").ExecuteScalar());
+                Assert.Contains("Unable to cast",ex.Message);
             }
         }
 
@@ -76,6 +82,7 @@ namespace SQLiteCSLib.Tests
                     Assert.True(dr.Read());
                     Assert.Equal("c",dr.GetString(1));
                 }
+                Assert.Throws<SQLiteException>(() => db.Command("SELECT joined(g) FROM t").ExecuteScalar());
             }
         }
 
