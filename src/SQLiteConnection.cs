@@ -70,7 +70,7 @@ namespace SQLiteCSLib
         {
             // The SQLiteTransaction constructor runs BEGIN right away, so the transaction is
             // already open when this returns.
-            return new SQLiteTransaction(this) as IDbTransaction;
+            return new SQLiteTransaction(this);
         }
 
         /// <summary>

@@ -145,9 +145,7 @@ namespace SQLiteCSLib
                 // not used.
                 DataTable tbl=d.GetSchemaTable().Clone();
                 dataSet.Tables.Add(tbl);
-                DataTable[] ws=new DataTable[1];
-                ws[0]=tbl;
-                return ws;
+                return new DataTable[]{tbl};
             }
 
         }

@@ -79,7 +79,7 @@ namespace SQLiteCSLib.Inner
 
 		public int getExtendedErrcode()
 		{
-			return (int)osqlite3_getExtendedErrcode(m_impl);
+			return osqlite3_getExtendedErrcode(m_impl);
 		}
 
 		public string getLastErrMsg()
