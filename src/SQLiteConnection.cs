@@ -245,9 +245,9 @@ namespace SQLiteCSLib
         {
             // As with CreateFunction, this is bound to the current handle, and registrations are
             // lost when the connection is reopened.
-            OSQLiteCollation osf=new OSQLiteCollation(m_db,iCallinterface);
-            m_usercollationlist.Add(osf);
-            return osf.CreateFunction(funcname);
+            OSQLiteCollation oscs=new OSQLiteCollation(m_db,iCallinterface);
+            m_usercollationlist.Add(oscs);
+            return oscs.CreateFunction(funcname);
         }
     }
 }

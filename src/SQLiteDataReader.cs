@@ -134,16 +134,16 @@ namespace SQLiteCSLib
             // Consumes the reader: every remaining row is stepped through and copied, so Read
             // returns false afterwards.
             DataTable data = new DataTable();
-            int effectednum = -1;
+            int columncount = -1;
             // 参照先にアクセスしてみる=＞駄目なら例外を発生させる。	
             while( Read())
             {
                 // Columns are built with the first row. A result with no rows gives a table with
                 // no columns.
-                if (effectednum==-1)
+                if (columncount==-1)
                 {
-                    effectednum=m_stmt.column_count();
-                    for(int i=0;i<effectednum;++i)
+                    columncount=m_stmt.column_count();
+                    for(int i=0;i<columncount;++i)
                     {
                         DataColumn column=new DataColumn();
                         // SQLite types each value, not the column, so one column can hold an
@@ -154,7 +154,7 @@ namespace SQLiteCSLib
                         data.Columns.Add( column );
                     }
                 }
-                object[] values=new object[effectednum];
+                object[] values=new object[columncount];
                 int getnum=GetValues(values);
                 DataRow row = data.NewRow();
                 for(int i=0;i<getnum;++i)
